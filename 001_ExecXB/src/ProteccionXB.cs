@@ -23,7 +23,6 @@ using MailKit.Net.Pop3;
 
 using XenAPI;
 using XenCenterLib;
-using XenCenterLib.Archive;
 
 using XBCommandLib;
 

@@ -1380,7 +1380,7 @@ namespace ExecXB
             Resultados.TareaTiempo = Program.Diferencia2Fechas(ejecucionXenBackup.HoraInicioTarea, DateTime.Now);
         }
 
-        private void DeleteSnapshot(Session session, XenRef<VM> snapshot)
+        internal static void DeleteSnapshot(Session session, XenRef<VM> snapshot)
         {
             List<XenRef<VDI>> lstVDI = new List<XenRef<VDI>>();
             VM vm = VM.get_record(session, snapshot);
@@ -1439,7 +1439,7 @@ namespace ExecXB
             }
         }
 
-        private bool is_null_ref(string referencia)
+        private static bool is_null_ref(string referencia)
         {
             if (referencia != null)
             {
