@@ -17,31 +17,7 @@ namespace ExecXB
 
         public void EjecucionExecXB(ejecucionXB ejecucionXenBackup)
         {
-            if (string.IsNullOrEmpty(ejecucionXenBackup.NombreTarea))
-            {
-                Console.WriteLine("La aplicación ha de ejecutarse desde Xen Backup.");
-                Environment.Exit(1);
-            }
-
-            if (!cfgXenBackup.Load)
-            {
-                Console.WriteLine("No se pueden cargar el archivo de configuración.");
-                Environment.Exit(1);
-            }
-
-            idiomaXenBackup.Idioma = cfgXenBackup.Language;
-            if (!idiomaXenBackup.ExisteIdioma())
-            {
-                Console.WriteLine("No se pueden cargar los archivos de idioma.");
-                Environment.Exit(1);
-            }
-
-            tareaXB Tarea = new tareaXB(ejecucionXenBackup.NombreTarea, ejecucionXenBackup.Tipo, ejecucionXenBackup.Reintentar);
-            if (!Tarea.Load)
-            {
-                Console.WriteLine(idiomaXenBackup.LeerTexto("Results", "MensageResults47", "No se pueden cargar los archivos de configuración."));
-                Environment.Exit(1);
-            }
+            tareaXB Tarea = CargarTarea(ejecucionXenBackup, cfgXenBackup, idiomaXenBackup);
 
             sincronizacionXenBackup = new sincronizacionXB(Tarea.ID, Tarea.NombreTarea, ejecucionXenBackup.HoraInicioTarea);
             if (Tarea.DestinoXVA)
@@ -1378,6 +1354,37 @@ namespace ExecXB
                 idiomaXenBackup.LeerTexto("Results", "MensageResults02", "Fallido"));
 
             Resultados.TareaTiempo = Program.Diferencia2Fechas(ejecucionXenBackup.HoraInicioTarea, DateTime.Now);
+        }
+
+        // La tarea que pide la ejecución, con la configuración y el idioma; sin ellos, termina.
+        internal static tareaXB CargarTarea(ejecucionXB ejecucionXenBackup, configuracionXB cfgXenBackup, idiomaXB idiomaXenBackup)
+        {
+            if (string.IsNullOrEmpty(ejecucionXenBackup.NombreTarea))
+            {
+                Console.WriteLine("La aplicación ha de ejecutarse desde Xen Backup.");
+                Environment.Exit(1);
+            }
+
+            if (!cfgXenBackup.Load)
+            {
+                Console.WriteLine("No se pueden cargar el archivo de configuración.");
+                Environment.Exit(1);
+            }
+
+            idiomaXenBackup.Idioma = cfgXenBackup.Language;
+            if (!idiomaXenBackup.ExisteIdioma())
+            {
+                Console.WriteLine("No se pueden cargar los archivos de idioma.");
+                Environment.Exit(1);
+            }
+
+            tareaXB Tarea = new tareaXB(ejecucionXenBackup.NombreTarea, ejecucionXenBackup.Tipo, ejecucionXenBackup.Reintentar);
+            if (!Tarea.Load)
+            {
+                Console.WriteLine(idiomaXenBackup.LeerTexto("Results", "MensageResults47", "No se pueden cargar los archivos de configuración."));
+                Environment.Exit(1);
+            }
+            return Tarea;
         }
 
         internal static void DeleteSnapshot(Session session, XenRef<VM> snapshot)

@@ -17,28 +17,7 @@ namespace ExecXB
 
         public void EjecucionExecXB(ejecucionXB ejecucionXenBackup)
         {
-            if (string.IsNullOrEmpty(ejecucionXenBackup.NombreTarea))
-            {
-                Console.WriteLine("La aplicación ha de ejecutarse desde Xen Backup.");
-                Environment.Exit(1);
-            }
-            if (!cfgXenBackup.Load)
-            {
-                Console.WriteLine("No se pueden cargar el archivo de configuración.");
-                Environment.Exit(1);
-            }
-            idiomaXenBackup.Idioma = cfgXenBackup.Language;
-            if (!idiomaXenBackup.ExisteIdioma())
-            {
-                Console.WriteLine("No se pueden cargar los archivos de idioma.");
-                Environment.Exit(1);
-            }
-            tareaXB Tarea = new tareaXB(ejecucionXenBackup.NombreTarea, ejecucionXenBackup.Tipo, ejecucionXenBackup.Reintentar);
-            if (!Tarea.Load)
-            {
-                Console.WriteLine(idiomaXenBackup.LeerTexto("Results", "MensageResults47", "No se pueden cargar los archivos de configuración."));
-                Environment.Exit(1);
-            }
+            tareaXB Tarea = ExecXB.CargarTarea(ejecucionXenBackup, cfgXenBackup, idiomaXenBackup);
 
             logXenBackup = new logXB(Tarea.ID, true);
             logXenBackup.Log(idiomaXenBackup.LeerTexto("Results", "MensageResults03", "Inicio ejecución de la tarea: $Value1").Replace("$Value1", Tarea.NombreTarea));
