@@ -113,8 +113,7 @@ namespace XenAPI
 
         internal static readonly JsonSerializer Serializer = JsonSerializer.Create(new JsonSerializerSettings
         {
-            Converters = { new StringEnumConverter() },
-            Error = (sender, e) => e.ErrorContext.Handled = true
+            Converters = { new StringEnumConverter() }
         });
 
         /// <summary>One JSON-RPC request; the session's reference goes first where withSession.</summary>
