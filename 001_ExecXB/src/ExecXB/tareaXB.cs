@@ -149,7 +149,7 @@ namespace ExecXB
         // Los discos de OriginalRef; a copiar los elegidos en la tarea para la VM (todos con Modo 0).
         public discosXB get_VM_VDI(Session session, int I, XenRef<VM> VMRef, XenRef<VM> OriginalRef)
         {
-            discosXB discos = discosXB.Cargar(session, OriginalRef);
+            discosXB discos = ExecXB_Restore.Cargar_VM_VDI(session, OriginalRef);
             discos.uuidVMOriginal = VMRef;
             if (Modo != 0)
             {
@@ -168,7 +168,7 @@ namespace ExecXB
 
         public ulong get_VM_Size(Session session, XenRef<VM> vmRef)
         {
-            discosXB discos = discosXB.Cargar(session, vmRef);
+            discosXB discos = ExecXB_Restore.Cargar_VM_VDI(session, vmRef);
             ulong tamano = 0;
             for (int D = 0; D < 20; D++)
                 tamano += discos.get_vdisize(D);

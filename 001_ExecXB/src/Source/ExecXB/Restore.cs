@@ -334,7 +334,7 @@ namespace ExecXB
             return XECli.Result;
         }
 
-        private discosXB Cargar_VM_VDI(Session session, XenRef<VM> vmRef)
+        internal static discosXB Cargar_VM_VDI(Session session, XenRef<VM> vmRef)
         {
             discosXB discos = new discosXB();
             discos.uuidVMOriginal = vmRef;
