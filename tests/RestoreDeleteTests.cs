@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -59,6 +60,31 @@ namespace XenBackup.Tests
                 Assert.Equal("v2_sistema.vhd 2048", discos["web01 sistema"]);
                 Assert.Equal("v2_datos.vhd 4096", discos["web01 datos"]);
             }
+        }
+
+        [Fact]
+        public void WhatXeRefusesReachesResultAsRestoreReadsIt()
+        {
+            using (Programa programa = new Programa())
+            {
+                // XECom runs xe.exe from the BaseDirectory, which ends in '/' in a program's domain, not in the runner's.
+                AppDomain dominio = AppDomain.CreateDomain("ExecXB", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "/" });
+                dominio.SetData("vdi", (string)programa.Xen()["VDI"].First.First["uuid"]);
+                dominio.DoCallBack(ImportarDiscoQueNoExiste);
+
+                Assert.Contains("No such file or directory: 'noexiste.vhd'", (string)dominio.GetData("Result"));
+                AppDomain.Unload(dominio);
+            }
+        }
+
+        private static void ImportarDiscoQueNoExiste()
+        {
+            XBCommandLib.XECom xe = new XBCommandLib.XECom();
+            xe.Initialize("127.0.0.1", "root", "xenserver");
+            xe.Execute("vdi-import uuid=" + AppDomain.CurrentDomain.GetData("vdi") + " filename='noexiste.vhd' format=vhd", false);
+            while (!xe.End && xe.LastError == "")
+                System.Threading.Thread.Sleep(100);
+            AppDomain.CurrentDomain.SetData("Result", xe.Result);
         }
 
         [Fact]

@@ -57,7 +57,7 @@ namespace XBCommandLib
             System.Threading.Tasks.Task fin = System.Threading.Tasks.Task.WhenAll(salida, error).ContinueWith(t =>
             {
                 xe.WaitForExit();
-                Result = salida.Result.Trim();
+                Result = (salida.Result + error.Result).Trim();
                 LastError = error.Result.Trim();
                 xe.Dispose();
                 _end = true;
