@@ -68,14 +68,16 @@ namespace XenBackup.Tests
             }
         }
 
-        [Fact]
-        public void ZeroRestartsTheHostAndStartsTheVMsThatRan()
+        [Theory]
+        [InlineData("0", "Reiniciando servidor de Xen: 10.77.0.2")]
+        [InlineData("1", "Iniciando el servidor.")]
+        public void ZeroRestartsAndMinutesWakeTheHostThenTheVMsThatRanStart(string tiempo, string paso)
         {
             using (Programa programa = new Programa("10.77.0.2", "xbtest"))
             {
-                string salida = programa.Run("ShutdownXB.exe", "-s 10.77.0.2 -u root -pw xenserver -t 0");
+                string salida = programa.Run("ShutdownXB.exe", "-s 10.77.0.2 -u root -pw xenserver -t " + tiempo);
 
-                Assert.Contains("Reiniciando servidor de Xen: 10.77.0.2", salida);
+                Assert.Contains(paso, salida);
                 Assert.Contains("Iniciando máquina virtual: db01", salida);
                 Assert.Equal("Running", (string)programa.VM("web01")["power_state"]);
                 Assert.Equal("Running", (string)programa.VM("db01")["power_state"]);

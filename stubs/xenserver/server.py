@@ -4,8 +4,10 @@ on the address and port it is given, its state loaded from a JSON seed and, wher
 file, written there after every change. Written from the calls that Xen Backup makes; it is not
 XenServer's code. Calls: session.login_with_password/logout; for every class get_all, get_record,
 get_by_uuid, get_by_name_label, get_<field>, set_<field>, destroy; VM.shutdown, clean_shutdown,
-hard_shutdown, start; and xe.<command>, which the xe stand-in (xe.py) sends."""
-import argparse, json, os, ssl, subprocess, sys, threading, time, uuid
+hard_shutdown, start; and xe.<command>, which the xe stand-in (xe.py) sends. With --netns, the host
+lives in that network namespace, and after host-shutdown a Wake-on-LAN magic packet for its link's MAC,
+arriving on UDP port 9 in the namespace it was started from, powers it on again."""
+import argparse, ctypes, json, os, socket, ssl, subprocess, sys, threading, time, uuid
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
 
@@ -21,7 +23,7 @@ class Host:
             data = json.load(f)
         self.user, self.password = data["user"], data["password"]
         self.objects = data["objects"]
-        self.state_file, self.link, self.sessions = state_file, link, set()
+        self.state_file, self.link, self.sessions, self.asleep = state_file, link, set(), None
         self.lock = threading.Lock()
         for pif in self.objects.get("PIF", {}).values():
             if pif.get("management"):
@@ -154,21 +156,48 @@ class Host:
                     vm["power_state"] = "Halted"
             if command == "host-reboot":
                 host["enabled"] = True
-            threading.Thread(target=self.off, args=(command == "host-reboot",), daemon=True).start()
+            threading.Thread(target=self.off, args=(host, command == "host-reboot"), daemon=True).start()
         else:
             raise XenError("UNKNOWN_COMMAND", command)
         return ""
 
-    def off(self, back):
+    def off(self, host, back):
         """The host goes off the network; on a reboot it comes back some seconds later."""
         time.sleep(0.5)
         if self.link:
             subprocess.run(["ip", "link", "set", self.link, "down"], check=True)
             if back:
-                time.sleep(float(os.environ.get("XENSERVER_REBOOT_SECONDS", "15")))
-                subprocess.run(["ip", "link", "set", self.link, "up"], check=True)
+                self.boot()
+            else:
+                self.asleep = host
         elif not back:
             os._exit(0)
+
+    def boot(self):
+        time.sleep(float(os.environ.get("XENSERVER_REBOOT_SECONDS", "15")))
+        subprocess.run(["ip", "link", "set", self.link, "up"], check=True)
+
+    def wake(self, wol):
+        """Wake-on-LAN: a magic packet for the link's MAC powers the host on, while it is off."""
+        mac = subprocess.run(["ip", "-br", "link", "show", "dev", self.link], capture_output=True, text=True, check=True).stdout.split()[2]
+        magic = b"\xff" * 6 + bytes.fromhex(mac.replace(":", "")) * 16
+        while True:
+            if wol.recv(2048)[:102] == magic and self.asleep is not None:
+                with self.lock:
+                    self.asleep["enabled"], self.asleep = True, None
+                    self.save()
+                self.boot()
+
+
+def enter(netns):
+    """Opens UDP port 9 here, where Wake-on-LAN broadcasts land, then moves into the host's namespace."""
+    wol = socket.socket(socket.AF_INET, socket.SOCK_DGRAM)
+    wol.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1)
+    wol.bind(("", 9))
+    with open("/run/netns/" + netns) as f:
+        if ctypes.CDLL(None, use_errno=True).setns(f.fileno(), 0x40000000) != 0:  # CLONE_NEWNET
+            raise OSError(ctypes.get_errno(), "setns " + netns)
+    return wol
 
 
 class Handler(BaseHTTPRequestHandler):
@@ -200,8 +229,12 @@ if __name__ == "__main__":
     p.add_argument("--state", help="file the state is written to after every change")
     p.add_argument("--cert", required=True, help="PEM file holding the certificate and its key")
     p.add_argument("--link", help="network link that goes down when the host shuts down")
+    p.add_argument("--netns", help="network namespace the host lives in, its link inside it")
     o = p.parse_args()
+    wol = enter(o.netns) if o.netns else None
     HOST = Host(o.seed, o.address, o.state, o.link)
+    if wol:
+        threading.Thread(target=HOST.wake, args=(wol,), daemon=True).start()
     httpd = ThreadingHTTPServer((o.address, o.port), Handler)
     context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
     context.load_cert_chain(o.cert)

@@ -4,7 +4,7 @@
 #   start.sh [--address A] [--seed FILE] [--state FILE] [--netns NAME]
 # --netns: the stand-in runs as a host of its own, in a network namespace NAME joined to this one by a
 # veth pair (this side takes the address ending in .1 of A's /24); host-shutdown and host-reboot
-# take its link down.
+# take its link down, and after host-shutdown Wake-on-LAN (UDP port 9, on this side) brings it up.
 set -e
 here=$(cd "$(dirname "$0")" && pwd)
 address=127.0.0.1 seed=$here/seed.json state= netns=
@@ -37,6 +37,6 @@ if [ -n "$netns" ]; then
   ip netns exec "$netns" ip addr add "$address/24" dev "$netns-x"
   ip netns exec "$netns" ip link set "$netns-x" up
   ip netns exec "$netns" ip link set lo up
-  exec ip netns exec "$netns" python3 "$here/server.py" "${args[@]}" --link "$netns-x"
+  exec python3 "$here/server.py" "${args[@]}" --netns "$netns" --link "$netns-x"
 fi
 exec python3 "$here/server.py" "${args[@]}"

@@ -700,7 +700,7 @@ namespace ShutdownXB
             macAddress = Regex.Replace(macAddress, "[-|:]", "");
 
 
-            IPEndPoint ip = new IPEndPoint(IPAddress.Parse("255.255.255.255"), 0);
+            IPEndPoint ip = new IPEndPoint(IPAddress.Parse("255.255.255.255"), 9);
             Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             s.EnableBroadcast = true;
             int i = 0;
