@@ -41,6 +41,24 @@ namespace XenBackup.Tests
             }
         }
 
+        [Fact]
+        public void ATaskWithNoVMsOrARefusedLoginStillEndsWithItsResult()
+        {
+            using (Programa programa = new Programa())
+            {
+                string log = Path.Combine(programa.Dir, "Resultados", DateTime.Now.ToString("yyyyMMdd") + ".log");
+                Tarea(programa, "NumeroVM", "0");
+                programa.Run("ExecXB.exe", "Diaria /now");
+                Assert.Equal(0, programa.ExitCode);
+                Assert.StartsWith("Fallido", File.ReadAllText(log).TrimStart('\uFEFF'));
+
+                File.Delete(log);
+                programa.Configurar("127.0.0.1", "otra");
+                Assert.Contains("Conexión fallida con el servidor XenServer: 127.0.0.1", programa.Run("ExecXB.exe", "Diaria /now"));
+                Assert.StartsWith("Fallido", File.ReadAllText(log).TrimStart('\uFEFF'));
+            }
+        }
+
         [Theory]
         [InlineData(5, "Completa")]
         [InlineData(25, "Diferencial")]

@@ -52,12 +52,12 @@ namespace XenBackup.Tests
             Process.Start("chmod", "+x \"" + Path.Combine(to, "xe.exe") + "\"")?.WaitForExit();
         }
 
-        /// <summary>Configuracion.cfg as the Xen Backup GUI writes it, for this server.</summary>
-        public void Configurar(string servidor)
+        /// <summary>Configuracion.cfg as the Xen Backup GUI writes it, for this server and password.</summary>
+        public void Configurar(string servidor, string password = "xenserver")
         {
             Func<string, string, string> linea = (etiqueta, valor) => ExecXB.proteccionXB.codificar(etiqueta.PadRight(24) + valor, 170);
             File.WriteAllLines(Path.Combine(Dir, "Configuracion.cfg"), new[] { linea("Servidor:", servidor), linea("Usuario:", "root"),
-                linea("Password:", ExecXB.proteccionXB.codificar("xenserver", 170)), linea("Idioma:", "ESP.lng") });
+                linea("Password:", ExecXB.proteccionXB.codificar(password, 170)), linea("Idioma:", "ESP.lng") });
         }
 
         public string Archivo(string nombre)

@@ -88,6 +88,20 @@ namespace XenBackup.Tests
         }
 
         [Fact]
+        public void RestoreWhoseLoginIsRefusedEndsWithoutACrash()
+        {
+            using (Programa programa = new Programa())
+            {
+                programa.Configurar("127.0.0.1", "otra");
+
+                string salida = programa.Run("ExecXB.exe", "Restore_web01.cfg /restore", ventana: true);
+
+                Assert.Equal(0, programa.ExitCode);
+                Assert.DoesNotContain("Exception", salida);
+            }
+        }
+
+        [Fact]
         public void RestoreFileThatDoesNotExistStops()
         {
             using (Programa programa = new Programa())

@@ -10,15 +10,19 @@ namespace Microsoft.Win32.TaskScheduler
 {
     public enum TaskState { Unknown, Disabled, Queued, Ready, Running }
 
-    public class Task
+    public class Task : IDisposable
     {
+        public void Dispose() { }
+
         public bool IsActive { get; internal set; }
         public TaskState State { get; internal set; }
         public DateTime LastRunTime { get; internal set; }
     }
 
-    public class TaskService
+    public class TaskService : IDisposable
     {
+        public void Dispose() { }
+
         private readonly string _folder = Environment.GetEnvironmentVariable("XB_TASKSCHEDULER");
 
         public bool Connected

@@ -77,7 +77,7 @@ namespace ExecXB
                 if (!ejecucionXenBackup.CopiarAhora)
                 {
                     TimeSpan diferencia = Tarea.Hora - ejecucionXenBackup.HoraInicioTarea;
-                    if (diferencia.Minutes > 10)
+                    if (Math.Abs(diferencia.TotalMinutes) > 10)
                     {
                         logXenBackup.Log(idiomaXenBackup.LeerTexto("Results", "MensageResults07", "Finalizada la tarea por no coincidir la hora de la programación con la actual."));
                         Resultados.TareaResultado = "02";
@@ -87,11 +87,18 @@ namespace ExecXB
 
                 sincronizacionXenBackup.TareaActual = idiomaXenBackup.LeerTexto("Results", "MensageResults08", "Comprobando la conexión con el servidor XenServer: $Value1").Replace("$Value1", cfgXenBackup.Server);
                 logXenBackup.Log(idiomaXenBackup.LeerTexto("Results", "MensageResults08", "Comprobando la conexión con el servidor XenServer: $Value1").Replace("$Value1", cfgXenBackup.Server));
-                ServicePointManager.ServerCertificateValidationCallback = delegate (object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors sslPolicyErrors) { return true; };
+                ServicePointManager.ServerCertificateValidationCallback = delegate (object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors sslPolicyErrors) { return sslPolicyErrors == SslPolicyErrors.None; };
                 ServicePointManager.SecurityProtocol = (SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12);
 
                 Session session = new Session(cfgXenBackup.Server, 443);
-                session.login_with_password(cfgXenBackup.User, cfgXenBackup.Password, "", "Xen Backup");
+                try
+                {
+                    session.login_with_password(cfgXenBackup.User, cfgXenBackup.Password, "", "Xen Backup");
+                }
+                catch
+                {
+                    session = null;
+                }
                 if (session == null)
                 {
                     logXenBackup.Log(idiomaXenBackup.LeerTexto("Results", "MensageResults10", "Conexión fallida con el servidor XenServer: $Value1").Replace("$Value1", cfgXenBackup.Server));
@@ -627,6 +634,7 @@ namespace ExecXB
                                                             case "02":
                                                                 Resultados.TareaResultado = "02";
                                                                 break;
+                                                            case "00":
                                                             case "01":
                                                                 Resultados.TareaResultado = "01";
                                                                 break;

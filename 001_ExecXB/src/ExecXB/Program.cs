@@ -55,10 +55,10 @@ namespace ExecXB
             if (ejecucion.Tipo == "" && ejecucion.NombreTarea != "")
             {
                 // programar copia
-                TaskService ts = new TaskService();
+                using (TaskService ts = new TaskService())
                 if (ts.Connected)
                 {
-                    Task t = ts.GetTask("\\" + ejecucion.NombreTarea);
+                    using (Task t = ts.GetTask("\\" + ejecucion.NombreTarea))
                     if (t == null)
                     {
                         // no existe la tarea
@@ -137,13 +137,15 @@ namespace ExecXB
 
         public static void Execute(string aplicacion, string argumentos = "", bool espera = false)
         {
-            Process makecopia = new Process();
-            makecopia.EnableRaisingEvents = false;
-            makecopia.StartInfo.FileName = aplicacion;
-            makecopia.StartInfo.Arguments = argumentos;
-            makecopia.Start();
-            if (espera)
-                makecopia.WaitForExit();
+            using (Process makecopia = new Process())
+            {
+                makecopia.EnableRaisingEvents = false;
+                makecopia.StartInfo.FileName = aplicacion;
+                makecopia.StartInfo.Arguments = argumentos;
+                makecopia.Start();
+                if (espera)
+                    makecopia.WaitForExit();
+            }
         }
 
         public static void NewDir(string directorio)
@@ -277,7 +279,7 @@ namespace ExecXB
 
             fechaNueva = vFechaini;
             diferencia = vFechafin - fechaNueva;
-            diferenciaH = diferencia.Hours;
+            diferenciaH = (long)diferencia.TotalHours;
 
             time = String.Format("{0:00}", diferenciaH);
             fechaNueva = fechaNueva.AddHours(diferenciaH);

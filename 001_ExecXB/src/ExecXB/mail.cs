@@ -86,6 +86,13 @@ namespace ExecXB
                     while ((lineaconfig = coneccionconfig.ReadLine()) != null)
                     {
                         lineaconfig = proteccionXB.decodificar(lineaconfig, 170);
+                        if (i == _email.Length)
+                        {
+                            Array.Resize(ref _email, i + 20);
+                            Array.Resize(ref _resultadoCorrecto, i + 20);
+                            Array.Resize(ref _resultadoConerrores, i + 20);
+                            Array.Resize(ref _resultadoFallido, i + 20);
+                        }
                         if (lineaconfig.Length > 23)
                         {
                             _email[i] = lineaconfig.Substring(24);
@@ -201,7 +208,7 @@ namespace ExecXB
 					string lineaLog = "";
 					while ((lineaLog = registrolog.ReadLine()) != null)
 					{
-						texto += "<p>" + lineaLog + "</p>" + Environment.NewLine;
+						texto += "<p>" + System.Net.WebUtility.HtmlEncode(lineaLog) + "</p>" + Environment.NewLine;
 					}
 					registrolog.Close();
 					texto += "<p>&nbsp;</p>" + Environment.NewLine;
@@ -263,15 +270,17 @@ namespace ExecXB
 				builder.HtmlBody = vBody;
 				message.Body = builder.ToMessageBody();
 
-				var client = new SmtpClient();
-				if (_ssl)
-					client.Connect(host: _servidorSMTP, port: _puertoSMTP, options: MailKit.Security.SecureSocketOptions.SslOnConnect);
-				else
-					client.Connect(host: _servidorSMTP, port: _puertoSMTP, options: MailKit.Security.SecureSocketOptions.Auto);
-				if (_autenticacion)
-					client.Authenticate(userName: _usuario, password: _contrasena);
-				client.Send(message);
-				client.Disconnect(true);
+				using (var client = new SmtpClient())
+				{
+					if (_ssl)
+						client.Connect(host: _servidorSMTP, port: _puertoSMTP, options: MailKit.Security.SecureSocketOptions.SslOnConnect);
+					else
+						client.Connect(host: _servidorSMTP, port: _puertoSMTP, options: MailKit.Security.SecureSocketOptions.Auto);
+					if (_autenticacion)
+						client.Authenticate(userName: _usuario, password: _contrasena);
+					client.Send(message);
+					client.Disconnect(true);
+				}
 				resultado = "0";
 			}
 			catch (Exception ex)

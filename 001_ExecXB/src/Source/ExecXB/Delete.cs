@@ -27,7 +27,7 @@ namespace ExecXB
                 return;
             }
             logXenBackup.Log(idiomaXenBackup.LeerTexto("Results", "MensageResults08", "Comprobando la conexión con el servidor XenServer: $Value1").Replace("$Value1", cfgXenBackup.Server));
-            ServicePointManager.ServerCertificateValidationCallback = delegate (object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors sslPolicyErrors) { return true; };
+            ServicePointManager.ServerCertificateValidationCallback = delegate (object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors sslPolicyErrors) { return sslPolicyErrors == SslPolicyErrors.None; };
             ServicePointManager.SecurityProtocol = (SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12);
             Session session = new Session(cfgXenBackup.Server, 443);
             try

@@ -57,7 +57,14 @@ namespace ExecXB
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
                 Session session = new Session(cfgXenBackup.Server, 443);
-                session.login_with_password(cfgXenBackup.User, cfgXenBackup.Password, "", "Xen Backup");
+                try
+                {
+                    session.login_with_password(cfgXenBackup.User, cfgXenBackup.Password, "", "Xen Backup");
+                }
+                catch
+                {
+                    session = null;
+                }
                 if (session == null)
                 {
                     logXenBackup.Log(idiomaXenBackup.LeerTexto("Results", "MensageResults10", "Conexión fallida con el servidor XenServer: $Value1").Replace("$Value1", cfgXenBackup.Server));
@@ -96,7 +103,7 @@ namespace ExecXB
                                 {
                                     // Hay un backup diferencial anterior, se ha de restaurar la versión seleccionada
 
-                                    logXenBackup.Log(idiomaXenBackup.LeerTexto("Restore", "MensageRestore05", "Restaurando versión $Value1 seleccionada.").Replace("$Value1", cfgXenBackup.Backup));
+                                    logXenBackup.Log(idiomaXenBackup.LeerTexto("Restore", "MensageRestore05", "Restaurando versión $Value1 seleccionada.").Replace("$Value1", cfgXenBackup.Versiondifinc.ToString()));
 
                                     XenRef<VM> vmRef = ExistVM(session, uuid);
                                     discosXB discosVM = Cargar_VM_VDI(session, vmRef);

@@ -361,8 +361,8 @@ namespace ShutdownXB
             }
             // Conectar con el servidor Xen para apagar las máquinas virtuales y posteriormente el servidor
 
-            // Aceptar cualquier certificado de Xen
-            ServicePointManager.ServerCertificateValidationCallback = delegate { return true; };
+            // Aceptar solo un certificado de Xen válido
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             // Iniciamos conexión con Xen
             XenAPI.Session session = new Session(cShutdown.Server, 443);
@@ -515,7 +515,7 @@ namespace ShutdownXB
                 }
                 catch
                 {
-
+                    session = null;
                 }
                 if (session != null)
                 {

@@ -56,8 +56,8 @@ namespace ExecXB
         // La fecha y hora de las sincronizaciones que se hacen CON EL SCRIPT QUE SE EJECUTA DESDE EL AGENDADOR
         public DateTime Fin
         {
-            get { CultureInfo invC = CultureInfo.InvariantCulture; clsIniFile lini = new clsIniFile(); string lstr = lini.ReadValue("Tarea" + this._tareaid.ToString(), "Fin", this._archivosincronizacion, ""); return DateTime.ParseExact(lstr, "dd/MM/yyyy HH:mm:ss", invC); }
-            set { clsIniFile lini = new clsIniFile(); lini.WriteValue("Tarea" + this._tareaid.ToString(), "Fin", value.ToString("dd/MM/yyyy HH:mm:ss"), this._archivosincronizacion); Sincroniza(); }
+            get { CultureInfo invC = CultureInfo.InvariantCulture; clsIniFile lini = new clsIniFile(); string lstr = lini.ReadValue("Tarea" + this._tareaid.ToString(), "Fin", this._archivosincronizacion, ""); return lstr == "" ? DateTime.MinValue : DateTime.ParseExact(lstr, "dd/MM/yyyy HH:mm:ss", invC); }
+            set { clsIniFile lini = new clsIniFile(); lini.WriteValue("Tarea" + this._tareaid.ToString(), "Fin", value.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture), this._archivosincronizacion); Sincroniza(); }
         }
 
         // Estado de ejecución de la tarea CON EL SCRIPT QUE SE EJECUTA DESDE EL AGENDADOR
@@ -111,7 +111,8 @@ namespace ExecXB
                   { ltotalpercent = 0; }
 
 
-                  ltotalpercent = ltotalpercent + (value * 100 / (this._totaldepasos) / 100);
+                  if (this._totaldepasos > 0)
+                  { ltotalpercent = ltotalpercent + (value * 100 / (this._totaldepasos) / 100); }
 
 
                   if (value == 100)
@@ -168,7 +169,7 @@ namespace ExecXB
         public DateTime Sincronizacion
         {
             get { CultureInfo invC = CultureInfo.InvariantCulture; clsIniFile lini = new clsIniFile(); string lstr = lini.ReadValue("Tarea" + this._tareaid.ToString(), "Sincronizacion", this._archivosincronizacion, ""); return DateTime.ParseExact(lstr, "dd/MM/yyyy HH:mm:ss", invC); }
-            set { clsIniFile lini = new clsIniFile(); lini.WriteValue("Tarea" + this._tareaid.ToString(), "Sincronizacion", value.ToString("dd/MM/yyyy HH:mm:ss"), this._archivosincronizacion); }
+            set { clsIniFile lini = new clsIniFile(); lini.WriteValue("Tarea" + this._tareaid.ToString(), "Sincronizacion", value.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture), this._archivosincronizacion); }
         }
 
         public sincronizacionXB(int tID, string tNombre, DateTime tinicio)
@@ -210,7 +211,7 @@ namespace ExecXB
         public void Sincroniza()
         {
             clsIniFile lini = new clsIniFile();
-            lini.WriteValue("Tarea" + this._tareaid.ToString(), "Sincronizacion", DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"), this._archivosincronizacion);
+            lini.WriteValue("Tarea" + this._tareaid.ToString(), "Sincronizacion", DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture), this._archivosincronizacion);
 
         }
 
