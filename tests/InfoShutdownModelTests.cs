@@ -42,6 +42,20 @@ namespace XenBackup.Tests
         }
 
         [Fact]
+        public void ARefusedLoginOrAReportThatCannotBeWrittenIsReported()
+        {
+            using (Programa programa = new Programa())
+            {
+                Assert.Contains("Error: ", programa.Run("InfoXB.exe", "ALL noexiste/pool.txt vm.txt"));
+                Assert.Equal(1, programa.ExitCode);
+
+                programa.Configurar("127.0.0.1", "otra");
+                Assert.Contains("Conexión fallida con el servidor XenServer: 127.0.0.1", programa.Run("InfoXB.exe", "ALL pool.txt vm.txt"));
+                Assert.Equal(1, programa.ExitCode);
+            }
+        }
+
+        [Fact]
         public void AWrongNumberOfArgumentsIsRefused()
         {
             using (Programa programa = new Programa())

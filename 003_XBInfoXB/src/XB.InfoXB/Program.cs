@@ -55,13 +55,20 @@ namespace InfoXB
             #endregion
 
             #region Check Xen Server SSL;TLS Connection
-            ServicePointManager.ServerCertificateValidationCallback = (send, certificate, chain, sslPolicyErrors) => { return true; };
+            ServicePointManager.ServerCertificateValidationCallback = (send, certificate, chain, sslPolicyErrors) => { return sslPolicyErrors == SslPolicyErrors.None; };
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             #endregion
 
             #region Connect to XenAPI
             Session session = new Session(config.Server, 443);
-            session.login_with_password(config.User, config.Password, "", "Xen Backup");
+            try
+            {
+                session.login_with_password(config.User, config.Password, "", "Xen Backup");
+            }
+            catch
+            {
+                session = null;
+            }
 
             #region  check If Connection is ok
             if (session == null)
@@ -81,12 +88,14 @@ namespace InfoXB
                     //delete old file
                     DeleteFile(poolFile);
                     //create new file
-                    StreamWriter writer = new StreamWriter(poolFile, false, Encoding.GetEncoding(437));
-                    //set information
-                    PrintPoolInformation(session, writer);
-                    PrintALLSRInformation(session, writer);
-                    //close writer
-                    writer.Close();
+                    using (StreamWriter writer = new StreamWriter(poolFile, false, Encoding.GetEncoding(437)))
+                    {
+                        //set information
+                        PrintPoolInformation(session, writer);
+                        PrintALLSRInformation(session, writer);
+                        //close writer
+                        writer.Close();
+                    }
                     #endregion
                 }
             if (vmReport == "ALL" || vmReport == "VM")
@@ -96,15 +105,21 @@ namespace InfoXB
                     DeleteFile(vmFile);
 
                     //create new file
-                    StreamWriter writer = new StreamWriter(vmFile, false, Encoding.GetEncoding(437)); 
-                    //set information
-                    PrintAllVMInformation(session, writer);                                         
-                    //close writer
-                    writer.Close();
+                    using (StreamWriter writer = new StreamWriter(vmFile, false, Encoding.GetEncoding(437)))
+                    {
+                        //set information
+                        PrintAllVMInformation(session, writer);
+                        //close writer
+                        writer.Close();
+                    }
                     #endregion
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Error: {0}", ex.Message);
+                Environment.ExitCode = 1;
+            }
             #endregion
 
             #region Logout
