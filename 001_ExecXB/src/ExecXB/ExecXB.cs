@@ -251,10 +251,10 @@ namespace ExecXB
                                             }
 
                                             // ***** PARAR LA MAQUINA *****
-                                            vm_power_state vm_powersatate = VMActual.power_state;
+                                            vm_power_state vm_powerstate = VMActual.power_state;
                                             if (vm_backup && !sincronizacionXenBackup.Cancelar)
                                             {
-                                                if (vm_powersatate == vm_power_state.Running)
+                                                if (vm_powerstate == vm_power_state.Running)
                                                 {
                                                     if (!Tarea.BackupLive || (Tarea.BackupLive && Tarea.ReiniciarVM))
                                                     {
@@ -395,7 +395,7 @@ namespace ExecXB
                                             // ***** INICIAR MAQUINA 1ª PARTE *****
                                             if (vm_backup && !sincronizacionXenBackup.Cancelar)
                                             {
-                                                if (vm_powersatate == vm_power_state.Running && Tarea.BackupLive && Tarea.ReiniciarVM)
+                                                if (vm_powerstate == vm_power_state.Running && Tarea.BackupLive && Tarea.ReiniciarVM)
                                                 {
                                                     VMActual = VM.get_record(session, VMRef);
                                                     if (!VMActual.IsRunning())
@@ -1081,8 +1081,8 @@ namespace ExecXB
                                                                 XenRef<SR> DestinoRef = SR.get_by_uuid(session, Tarea.Destino);
                                                                 SR sr = SR.get_record(session, DestinoRef);
 
-                                                                ulong mem = (ulong)sr.FreeSpace();
-                                                                if (mem > Tarea.get_VM_Size(session, OriginalRef))
+                                                                ulong espacioLibre = (ulong)sr.FreeSpace();
+                                                                if (espacioLibre > Tarea.get_VM_Size(session, OriginalRef))
                                                                 {
                                                                     string Description = idiomaXenBackup.LeerTexto("ExecXB", "MensageExecXB06", "Backup realizado el: $Value1");
                                                                     string strFecha = DateTime.Now.ToString(idiomaXenBackup.LeerTexto("ExecXB", "MensageExecXB07", "dd/MM/yyyy HH:mm:ss"));
@@ -1191,7 +1191,7 @@ namespace ExecXB
                                             }
 
                                             // ***** INICIAR MAQUINA 2ª PARTE *****
-                                            if (vm_powersatate == vm_power_state.Running)
+                                            if (vm_powerstate == vm_power_state.Running)
                                             {
                                                 VMActual = VM.get_record(session, VMRef);
                                                 if (!VMActual.IsRunning())
@@ -1307,11 +1307,11 @@ namespace ExecXB
                 }
             }
             FinalizacionTarea:
-            string strTiemo = Program.Diferencia2Fechas(ejecucionXenBackup.HoraInicioTarea, DateTime.Now);
-            Resultados.TareaTiempo = strTiemo;
+            string strTiempo = Program.Diferencia2Fechas(ejecucionXenBackup.HoraInicioTarea, DateTime.Now);
+            Resultados.TareaTiempo = strTiempo;
             Tarea.Ultima_Ejecucion = ejecucionXenBackup.HoraInicioTarea;
             Tarea.Ultimo_Resultado = Resultados.TareaResultado;
-            Tarea.Ultimo_Tiempo= strTiemo;
+            Tarea.Ultimo_Tiempo= strTiempo;
             Tarea.Ultimo_Tamano = Resultados.TareaTamano;
 
             Tarea.Guardar_Resultados();
@@ -1439,7 +1439,7 @@ namespace ExecXB
                 XenRef<VDI> VDIRef = VDI.get_by_uuid(session, uuid);
                 if (!is_null_ref(VDIRef))
                 {
-                    VDI VDIactual = VDI.get_record(session, VDIRef);
+                    VDI.get_record(session, VDIRef);
                     VDI.destroy(session, VDIRef);
                     return true;
                 }
@@ -1458,7 +1458,7 @@ namespace ExecXB
         {
             if (referencia != null)
             {
-                return referencia == "OpaqueRef:NULL" ? true : false;
+                return referencia == Helper.NullOpaqueRef;
             }
             return true;
         }
@@ -1516,7 +1516,7 @@ namespace ExecXB
 
         private bool ExportVDI(Session session, string vdiuuid, string filename)
         {
-            List<XenRef<Task>> lstOldTaks = Task.get_by_name_label(session, "VDI export");
+            List<XenRef<Task>> lstOldTasks = Task.get_by_name_label(session, "VDI export");
 
             XECom vdiexport = new XECom();
             vdiexport.Initialize(cfgXenBackup.Server, cfgXenBackup.User, cfgXenBackup.Password);
@@ -1526,11 +1526,11 @@ namespace ExecXB
             vdiexport.Execute(command, false);
 
             System.Threading.Thread.Sleep(10000);
-            List<XenRef<Task>> lstTaks = Task.get_by_name_label(session, "VDI export");
+            List<XenRef<Task>> lstTasks = Task.get_by_name_label(session, "VDI export");
             string exportTaskUuid = null;
-            foreach (XenRef<Task> curTask in lstTaks)
+            foreach (XenRef<Task> curTask in lstTasks)
             {
-                if (!lstOldTaks.Contains(curTask))
+                if (!lstOldTasks.Contains(curTask))
                 {
                     try
                     {
@@ -1554,12 +1554,11 @@ namespace ExecXB
                         {
                             XenRef<Task> TaskRef = Task.get_by_uuid(session, exportTaskUuid);
                             Task TaskActual = Task.get_record(session, TaskRef);
-                            double ddl = TaskActual.progress * 100;
-                            int Returnvalue = (int)ddl;
-                            sincronizacionXenBackup.PBActual = Returnvalue;
+                            int porcentaje = (int)(TaskActual.progress * 100);
+                            sincronizacionXenBackup.PBActual = porcentaje;
                             if (logXenBackup.Console)
                             {
-                                string consoleMsg = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " Completado al " + Returnvalue.ToString() + " %";
+                                string consoleMsg = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " Completado al " + porcentaje.ToString() + " %";
                                 Console.WriteLine(consoleMsg);
                                 Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop - 1);
                             }
@@ -1612,7 +1611,7 @@ namespace ExecXB
 
         private bool ExportVDI_xe(Session session, string vdiuuid, string filename)
         {
-            List<XenRef<Task>> lstOldTaks = Task.get_by_name_label(session, "VDI export");
+            List<XenRef<Task>> lstOldTasks = Task.get_by_name_label(session, "VDI export");
             XECom vdiexport = new XECom();
             vdiexport.Initialize(cfgXenBackup.Server, cfgXenBackup.User, cfgXenBackup.Password);
 
@@ -1622,11 +1621,11 @@ namespace ExecXB
             vdiexport.Execute(command, false);
 
             System.Threading.Thread.Sleep(5000);
-            List<XenRef<Task>> lstTaks = Task.get_by_name_label(session, "VDI export");
+            List<XenRef<Task>> lstTasks = Task.get_by_name_label(session, "VDI export");
             string exportTaskUuid = null;
-            foreach (XenRef<Task> curTask in lstTaks)
+            foreach (XenRef<Task> curTask in lstTasks)
             {
-                if (!lstOldTaks.Contains(curTask))
+                if (!lstOldTasks.Contains(curTask))
                 {
                     try
                     {
@@ -1640,7 +1639,7 @@ namespace ExecXB
                 }
             }
 
-            bool CT = false;
+            bool progresoEnConsola = false;
             while (!vdiexport.End && vdiexport.LastError == "")
             {
                 if (logXenBackup.Console)
@@ -1662,7 +1661,7 @@ namespace ExecXB
                                 if (!vdiexport.End)
                                 {
                                     sincronizacionXenBackup.Estado = 2;
-                                    CT = false;
+                                    progresoEnConsola = false;
                                     XenRef<Task> ct_task = Task.get_by_uuid(session, exportTaskUuid);
                                     Task.cancel(session, ct_task);
                                     if (logXenBackup.Console)
@@ -1670,7 +1669,7 @@ namespace ExecXB
                                         string consoleMsg = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " " + idiomaXenBackup.LeerTexto("Results", "MensageResults64", "Cancelando exportación.");
                                         Console.WriteLine(consoleMsg);
                                         Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop - 1);
-                                        CT = true;
+                                        progresoEnConsola = true;
                                     }
 
                                 }
@@ -1688,15 +1687,14 @@ namespace ExecXB
                             {
                                 XenRef<Task> TaskRef = Task.get_by_uuid(session, exportTaskUuid);
                                 Task TaskActual = Task.get_record(session, TaskRef);
-                                double ddl = TaskActual.progress * 100;
-                                int Returnvalue = (int)ddl;
-                                sincronizacionXenBackup.PBActual = Returnvalue;
+                                int porcentaje = (int)(TaskActual.progress * 100);
+                                sincronizacionXenBackup.PBActual = porcentaje;
                                 if (logXenBackup.Console)
                                 {
-                                    string consoleMsg = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " Completado al " + Returnvalue.ToString() + " %";
+                                    string consoleMsg = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " Completado al " + porcentaje.ToString() + " %";
                                     Console.WriteLine(consoleMsg);
                                     Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop - 1);
-                                    CT = true;
+                                    progresoEnConsola = true;
                                 }
                             }
                         }
@@ -1712,11 +1710,11 @@ namespace ExecXB
                         string consoleMsg = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " Exportando.";
                         Console.WriteLine(consoleMsg);
                         Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop - 1);
-                        CT = true;
+                        progresoEnConsola = true;
                     }
                 }
             }
-            if (logXenBackup.Console && CT)
+            if (logXenBackup.Console && progresoEnConsola)
             {
                 Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop + 1);
             }
@@ -1729,7 +1727,7 @@ namespace ExecXB
                         sincronizacionXenBackup.PBActual = 100;
                         if (logXenBackup.Console)
                         {
-                            if (CT)
+                            if (progresoEnConsola)
                             {
                                 Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop - 1);
                             }
@@ -1752,7 +1750,7 @@ namespace ExecXB
             }
             else
             {
-                if (logXenBackup.Console && CT)
+                if (logXenBackup.Console && progresoEnConsola)
                 {
                     Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop - 1);
                 }
@@ -1763,7 +1761,7 @@ namespace ExecXB
 
         private bool ExportVDI_Diff_xe(Session session, string vdiuuid, string vdiuuid_base, string filename)
         {
-            List<XenRef<Task>> lstOldTaks = Task.get_by_name_label(session, "VDI export");
+            List<XenRef<Task>> lstOldTasks = Task.get_by_name_label(session, "VDI export");
             XECom vdiexport = new XECom();
             vdiexport.Initialize(cfgXenBackup.Server, cfgXenBackup.User, cfgXenBackup.Password);
 
@@ -1774,11 +1772,11 @@ namespace ExecXB
             vdiexport.Execute(command, false);
 
             System.Threading.Thread.Sleep(5000);
-            List<XenRef<Task>> lstTaks = Task.get_by_name_label(session, "VDI export");
+            List<XenRef<Task>> lstTasks = Task.get_by_name_label(session, "VDI export");
             string exportTaskUuid = null;
-            foreach (XenRef<Task> curTask in lstTaks)
+            foreach (XenRef<Task> curTask in lstTasks)
             {
-                if (!lstOldTaks.Contains(curTask))
+                if (!lstOldTasks.Contains(curTask))
                 {
                     try
                     {
@@ -1792,7 +1790,7 @@ namespace ExecXB
                 }
             }
 
-            bool CT = false;
+            bool progresoEnConsola = false;
             while (!vdiexport.End && vdiexport.LastError == "")
             {
                 if (logXenBackup.Console)
@@ -1814,7 +1812,7 @@ namespace ExecXB
                                 if (!vdiexport.End)
                                 {
                                     sincronizacionXenBackup.Estado = 2;
-                                    CT = false;
+                                    progresoEnConsola = false;
                                     XenRef<Task> ct_task = Task.get_by_uuid(session, exportTaskUuid);
                                     Task.cancel(session, ct_task);
                                     if (logXenBackup.Console)
@@ -1822,7 +1820,7 @@ namespace ExecXB
                                         string consoleMsg = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " " + idiomaXenBackup.LeerTexto("Results", "MensageResults64", "Cancelando exportación.");
                                         Console.WriteLine(consoleMsg);
                                         Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop - 1);
-                                        CT = true;
+                                        progresoEnConsola = true;
                                     }
 
                                 }
@@ -1840,15 +1838,14 @@ namespace ExecXB
                             {
                                 XenRef<Task> TaskRef = Task.get_by_uuid(session, exportTaskUuid);
                                 Task TaskActual = Task.get_record(session, TaskRef);
-                                double ddl = TaskActual.progress * 100;
-                                int Returnvalue = (int)ddl;
-                                sincronizacionXenBackup.PBActual = Returnvalue;
+                                int porcentaje = (int)(TaskActual.progress * 100);
+                                sincronizacionXenBackup.PBActual = porcentaje;
                                 if (logXenBackup.Console)
                                 {
-                                    string consoleMsg = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " Completado al " + Returnvalue.ToString() + " %";
+                                    string consoleMsg = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " Completado al " + porcentaje.ToString() + " %";
                                     Console.WriteLine(consoleMsg);
                                     Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop - 1);
-                                    CT = true;
+                                    progresoEnConsola = true;
                                 }
                             }
                         }
@@ -1864,11 +1861,11 @@ namespace ExecXB
                         string consoleMsg = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " Exportando.";
                         Console.WriteLine(consoleMsg);
                         Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop - 1);
-                        CT = true;
+                        progresoEnConsola = true;
                     }
                 }
             }
-            if (logXenBackup.Console && CT)
+            if (logXenBackup.Console && progresoEnConsola)
             {
                 Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop + 1);
             }
@@ -1881,7 +1878,7 @@ namespace ExecXB
                         sincronizacionXenBackup.PBActual = 100;
                         if (logXenBackup.Console)
                         {
-                            if (CT)
+                            if (progresoEnConsola)
                             {
                                 Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop - 1);
                             }
@@ -1904,7 +1901,7 @@ namespace ExecXB
             }
             else
             {
-                if (logXenBackup.Console && CT)
+                if (logXenBackup.Console && progresoEnConsola)
                 {
                     Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop - 1);
                 }
@@ -1915,7 +1912,7 @@ namespace ExecXB
 
         private bool ExportVM(Session session, string vmuuid, string filename)
         {
-            List<XenRef<Task>> lstOldTaks = Task.get_by_name_label(session, "Export of VM: " + vmuuid);
+            List<XenRef<Task>> lstOldTasks = Task.get_by_name_label(session, "Export of VM: " + vmuuid);
             XECom vmexport = new XECom();
             vmexport.Initialize(cfgXenBackup.Server, cfgXenBackup.User, cfgXenBackup.Password);
             string command = "vm-export vm='$Value1' filename='$Value2'";
@@ -1923,11 +1920,11 @@ namespace ExecXB
             command = command.Replace("$Value2", filename);
             vmexport.Execute(command, false);
             System.Threading.Thread.Sleep(10000);
-            List<XenRef<Task>> lstTaks = Task.get_by_name_label(session, "Export of VM: " + vmuuid);
+            List<XenRef<Task>> lstTasks = Task.get_by_name_label(session, "Export of VM: " + vmuuid);
             string exportTaskUuid = null;
-            foreach (XenRef<Task> curTask in lstTaks)
+            foreach (XenRef<Task> curTask in lstTasks)
             {
-                if (!lstOldTaks.Contains(curTask))
+                if (!lstOldTasks.Contains(curTask))
                 {
                     try
                     {
@@ -1951,12 +1948,11 @@ namespace ExecXB
                         {
                             XenRef<Task> TaskRef = Task.get_by_uuid(session, exportTaskUuid);
                             Task TaskActual = Task.get_record(session, TaskRef);
-                            double ddl = TaskActual.progress * 100;
-                            int Returnvalue = (int)ddl;
-                            sincronizacionXenBackup.PBActual = Returnvalue;
+                            int porcentaje = (int)(TaskActual.progress * 100);
+                            sincronizacionXenBackup.PBActual = porcentaje;
                             if (logXenBackup.Console)
                             {
-                                string consoleMsg = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " Completado al " + Returnvalue.ToString() + " %";
+                                string consoleMsg = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " Completado al " + porcentaje.ToString() + " %";
                                 Console.WriteLine(consoleMsg);
                                 Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop - 1);
                             }
@@ -2010,7 +2006,7 @@ namespace ExecXB
 
         private bool ExportVM_xe(Session session, string vmuuid, string filename)
         {
-            List<XenRef<Task>> lstOldTaks = Task.get_by_name_label(session, "Export of VM: " + vmuuid);
+            List<XenRef<Task>> lstOldTasks = Task.get_by_name_label(session, "Export of VM: " + vmuuid);
             XECom vmexport = new XECom();
             vmexport.Initialize(cfgXenBackup.Server, cfgXenBackup.User, cfgXenBackup.Password);
             string command = "vm-export vm='$Value1' filename='$Value2'";
@@ -2018,11 +2014,11 @@ namespace ExecXB
             command = command.Replace("$Value2", filename);
             vmexport.Execute(command, false);
             System.Threading.Thread.Sleep(5000);
-            List<XenRef<Task>> lstTaks = Task.get_by_name_label(session, "Export of VM: " + vmuuid);
+            List<XenRef<Task>> lstTasks = Task.get_by_name_label(session, "Export of VM: " + vmuuid);
             string exportTaskUuid = null;
-            foreach (XenRef<Task> curTask in lstTaks)
+            foreach (XenRef<Task> curTask in lstTasks)
             {
-                if (!lstOldTaks.Contains(curTask))
+                if (!lstOldTasks.Contains(curTask))
                 {
                     try
                     {
@@ -2036,7 +2032,7 @@ namespace ExecXB
                 }
             }
 
-            bool CT = false;
+            bool progresoEnConsola = false;
             while (!vmexport.End && vmexport.LastError == "")
             {
                 if (logXenBackup.Console)
@@ -2058,7 +2054,7 @@ namespace ExecXB
                                 if (!vmexport.End)
                                 {
                                     sincronizacionXenBackup.Estado = 2;
-                                    CT = false;
+                                    progresoEnConsola = false;
                                     XenRef<Task> ct_task = Task.get_by_uuid(session, exportTaskUuid);
                                     Task.cancel(session, ct_task);
                                     if (logXenBackup.Console)
@@ -2066,7 +2062,7 @@ namespace ExecXB
                                         string consoleMsg = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " " + idiomaXenBackup.LeerTexto("Results", "MensageResults64", "Cancelando exportación.");
                                         Console.WriteLine(consoleMsg);
                                         Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop - 1);
-                                        CT = true;
+                                        progresoEnConsola = true;
                                     }
 
                                 }
@@ -2084,15 +2080,14 @@ namespace ExecXB
                             {
                                 XenRef<Task> TaskRef = Task.get_by_uuid(session, exportTaskUuid);
                                 Task TaskActual = Task.get_record(session, TaskRef);
-                                double ddl = TaskActual.progress * 100;
-                                int Returnvalue = (int)ddl;
-                                sincronizacionXenBackup.PBActual = Returnvalue;
+                                int porcentaje = (int)(TaskActual.progress * 100);
+                                sincronizacionXenBackup.PBActual = porcentaje;
                                 if (logXenBackup.Console)
                                 {
-                                    string consoleMsg = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " Completado al " + Returnvalue.ToString() + " %";
+                                    string consoleMsg = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " Completado al " + porcentaje.ToString() + " %";
                                     Console.WriteLine(consoleMsg);
                                     Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop - 1);
-                                    CT = true;
+                                    progresoEnConsola = true;
                                 }
                             }
                         }
@@ -2108,11 +2103,11 @@ namespace ExecXB
                         string consoleMsg = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " Exportando.";
                         Console.WriteLine(consoleMsg);
                         Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop - 1);
-                        CT = true;
+                        progresoEnConsola = true;
                     }
                 }
             }
-            if (logXenBackup.Console && CT)
+            if (logXenBackup.Console && progresoEnConsola)
             {
                 Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop + 1);
             }
@@ -2125,7 +2120,7 @@ namespace ExecXB
                         sincronizacionXenBackup.PBActual = 100;
                         if (logXenBackup.Console)
                         {
-                            if (CT)
+                            if (progresoEnConsola)
                             {
                                 Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop - 1);
                             }
@@ -2148,7 +2143,7 @@ namespace ExecXB
             }
             else
             {
-                if (logXenBackup.Console && CT)
+                if (logXenBackup.Console && progresoEnConsola)
                 {
                     Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop - 1);
                 }
@@ -2159,7 +2154,7 @@ namespace ExecXB
 
         private bool CopyVM(Session session, string vmref, string srref, string newname, string newdescription = "")
         {
-            bool CT = false;
+            bool progresoEnConsola = false;
             XenRef<Task> CopyTask = VM.async_copy(session, vmref, newname, srref);
             while (Task.get_status(session, CopyTask) == task_status_type.pending || Task.get_status(session, CopyTask) == task_status_type.cancelling)
             {
@@ -2168,19 +2163,18 @@ namespace ExecXB
                     sincronizacionXenBackup.Estado = 2;
                     XenAPI.Task.cancel(session, CopyTask);
                     logXenBackup.Log(idiomaXenBackup.LeerTexto("Results", "MensageResults63", "Cancelando Copia."));
-                    CT = false;
+                    progresoEnConsola = false;
                 }
                 if (!sincronizacionXenBackup.Cancelar)
                 {
-                    double ddl = Task.get_progress(session, CopyTask) * 100;
-                    int Returnvalue = (int)ddl;
-                    sincronizacionXenBackup.PBActual = Returnvalue;
+                    int porcentaje = (int)(Task.get_progress(session, CopyTask) * 100);
+                    sincronizacionXenBackup.PBActual = porcentaje;
                     if (logXenBackup.Console)
                     {
-                        string consoleMsg = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " Completado al " + Returnvalue.ToString() + " %";
+                        string consoleMsg = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " Completado al " + porcentaje.ToString() + " %";
                         Console.WriteLine(consoleMsg);
                         Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop - 1);
-                        CT = true;
+                        progresoEnConsola = true;
                         System.Threading.Thread.Sleep(1000);
                     }
                     else
@@ -2193,7 +2187,7 @@ namespace ExecXB
                     System.Threading.Thread.Sleep(5000);
                 }
             }
-            if (logXenBackup.Console && CT)
+            if (logXenBackup.Console && progresoEnConsola)
             {
                 Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop + 1);
             }
@@ -2234,29 +2228,28 @@ namespace ExecXB
                     retorno = false;
                     break;
             }
-            response = null;
             Task.destroy(session, CopyTask);
             return retorno;
         }
 
         private bool CopyVM_xe(Session session, string vmuuid, string sruuid, string newname, string newdescription = "")
         {
-            List<XenRef<Task>> lstOldTaks = Task.get_by_name_label(session, "VM.copy");
-            XECom vmexport = new XECom();
-            vmexport.Initialize(cfgXenBackup.Server, cfgXenBackup.User, cfgXenBackup.Password);
+            List<XenRef<Task>> lstOldTasks = Task.get_by_name_label(session, "VM.copy");
+            XECom vmcopy = new XECom();
+            vmcopy.Initialize(cfgXenBackup.Server, cfgXenBackup.User, cfgXenBackup.Password);
             string command = "vm-copy vm='$Value1' sr-uuid='$Value2' new-name-label='$Value3' new-name-description='$Value4'";
             command = command.Replace("$Value1", vmuuid);
             command = command.Replace("$Value2", sruuid);
             command = command.Replace("$Value3", newname);
             command = command.Replace("$Value4", newdescription);
-            vmexport.Execute(command, false);
+            vmcopy.Execute(command, false);
 
             System.Threading.Thread.Sleep(5000);
-            List<XenRef<Task>> lstTaks = Task.get_by_name_label(session, "VM.copy");
+            List<XenRef<Task>> lstTasks = Task.get_by_name_label(session, "VM.copy");
             string copyTaskUuid = null;
-            foreach (XenRef<Task> curTask in lstTaks)
+            foreach (XenRef<Task> curTask in lstTasks)
             {
-                if (!lstOldTaks.Contains(curTask))
+                if (!lstOldTasks.Contains(curTask))
                 {
                     try
                     {
@@ -2270,23 +2263,22 @@ namespace ExecXB
                 }
             }
 
-            while (!vmexport.End && !sincronizacionXenBackup.Cancelar)
+            while (!vmcopy.End && !sincronizacionXenBackup.Cancelar)
             {
                 System.Threading.Thread.Sleep(5000);
                 if (copyTaskUuid != null)
                 {
                     try
                     {
-                        if (!vmexport.End)
+                        if (!vmcopy.End)
                         {
                             XenRef<Task> TaskRef = Task.get_by_uuid(session, copyTaskUuid);
                             Task TaskActual = Task.get_record(session, TaskRef);
-                            double ddl = TaskActual.progress * 100;
-                            int Returnvalue = (int)ddl;
-                            sincronizacionXenBackup.PBActual = Returnvalue;
+                            int porcentaje = (int)(TaskActual.progress * 100);
+                            sincronizacionXenBackup.PBActual = porcentaje;
                             if (logXenBackup.Console)
                             {
-                                string consoleMsg = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " Completado al " + Returnvalue.ToString() + " %";
+                                string consoleMsg = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " Completado al " + porcentaje.ToString() + " %";
                                 Console.WriteLine(consoleMsg);
                                 Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop - 1);
                             }
@@ -2296,27 +2288,27 @@ namespace ExecXB
                     {
                     }
                 }
-                if (vmexport.LastError != "" || vmexport.Result.Length != 36)  // No es un uuid
+                if (vmcopy.LastError != "" || vmcopy.Result.Length != 36)  // No es un uuid
                 {
                     if (logXenBackup.Console)
                     {
                         Console.SetCursorPosition(Console.CursorLeft, Console.CursorTop + 1);
                     }
-                    if (vmexport.LastError != "")
+                    if (vmcopy.LastError != "")
                     {
-                        logXenBackup.Log(idiomaXenBackup.LeerTexto("Results", "MensageResults65", "   Error:         $Value1").Replace("$Value1", vmexport.LastError));
+                        logXenBackup.Log(idiomaXenBackup.LeerTexto("Results", "MensageResults65", "   Error:         $Value1").Replace("$Value1", vmcopy.LastError));
                     }
                     else
                     {
-                        logXenBackup.Log(idiomaXenBackup.LeerTexto("Results", "MensageResults65", "   Error:         $Value1").Replace("$Value1", vmexport.Result));
+                        logXenBackup.Log(idiomaXenBackup.LeerTexto("Results", "MensageResults65", "   Error:         $Value1").Replace("$Value1", vmcopy.Result));
                     }
 
                     return false;
                 }
             }
-            if (vmexport.End)
+            if (vmcopy.End)
             {
-                if (vmexport.LastError == "" && vmexport.Result.Length == 36)
+                if (vmcopy.LastError == "" && vmcopy.Result.Length == 36)
                 {
                     sincronizacionXenBackup.PBActual = 100;
                     if (logXenBackup.Console)
@@ -2348,16 +2340,15 @@ namespace ExecXB
 
         private void ShutdownVM(string vmuuid)
         {
-            XECom vmexport = new XECom();
-            vmexport.Initialize(cfgXenBackup.Server, cfgXenBackup.User, cfgXenBackup.Password);
+            XECom vmshutdown = new XECom();
+            vmshutdown.Initialize(cfgXenBackup.Server, cfgXenBackup.User, cfgXenBackup.Password);
             string command = "vm-shutdown uuid=$Value1";
             command = command.Replace("$Value1", vmuuid);
-            vmexport.Execute(command, true);
+            vmshutdown.Execute(command, true);
         }
         private long DifMinutos2Fechas(DateTime vFechaini, DateTime vFechafin)
         {
-            TimeSpan myIntervalo = vFechafin - vFechaini;
-            return (long)myIntervalo.TotalMinutes;
+            return (long)(vFechafin - vFechaini).TotalMinutes;
         }
     }
 }
