@@ -150,18 +150,18 @@ namespace ExecXB
                         }
 
                         // Revisamos las tags
-                        XenRef<VM> vmRef2 = ExistVM(session, uuid);
-                        if (vmRef2 != null)
+                        XenRef<VM> vmRefRestaurada = ExistVM(session, uuid);
+                        if (vmRefRestaurada != null)
                         {
-                            VM tmpVM2 = XenAPI.VM.get_record(session, vmRef2);
-                            for (int t = 0; t < tmpVM2.tags.Length; t++)
+                            VM vmRestaurada = XenAPI.VM.get_record(session, vmRefRestaurada);
+                            for (int t = 0; t < vmRestaurada.tags.Length; t++)
                             {
-                                if (tmpVM2.tags[t].ToString() == "XBLic" || tmpVM2.tags[t].ToString().Length == 24)
+                                if (vmRestaurada.tags[t] == "XBLic" || vmRestaurada.tags[t].Length == 24)
                                 {
                                     // Eliminamos la tag XBLic o tags con licencias, para que no aparezcan en la copia restaurada
                                     XECom XECli = new XECom();
                                     XECli.Initialize(cfgXenBackup.Server, cfgXenBackup.User, cfgXenBackup.Password);
-                                    String comandovm = "vm-param-remove uuid=" + uuid + " param-name=tags" + " param-key=" + tmpVM2.tags[t].ToString();
+                                    String comandovm = "vm-param-remove uuid=" + uuid + " param-name=tags" + " param-key=" + vmRestaurada.tags[t];
                                     XECli.Execute(comandovm, true);
                                 }
                             }
@@ -229,7 +229,7 @@ namespace ExecXB
 
             string taskUuid = null;
 
-            // Comparamos las tararas existentes después de la operación con las tareas a través de "OpaqueRef" para saber cuál
+            // Comparamos las tareas existentes después de la operación con las tareas a través de "OpaqueRef" para saber cuál
             // es la que corresponde al inicio de la creación
             foreach (XenRef<Task> vmAfter in vmsTaskAfter)
             {
@@ -247,7 +247,7 @@ namespace ExecXB
                 }
             }
 
-            // Mostramos el progreso hasta que se terminé de crear la máquina virtual
+            // Mostramos el progreso hasta que se termine de crear la máquina virtual
             while (!XECli.End && XECli.LastError == "")
             {
                 System.Threading.Thread.Sleep(1000);
@@ -258,8 +258,7 @@ namespace ExecXB
                         if (!XECli.End)
                         {
                             Task t = XenAPI.Task.get_record(session, Task.get_by_uuid(session, taskUuid));
-                            double valor = (t.progress) * 100;
-                            int porcentaje = (int)valor;
+                            int porcentaje = (int)(t.progress * 100);
                             logXB.BarraProgreso(porcentaje);
                         }
                     }
@@ -295,7 +294,7 @@ namespace ExecXB
 
             string taskUuid = null;
 
-            // Comparamos las tararas existentes después de la operación con las tareas a través de "OpaqueRef" para saber cuál
+            // Comparamos las tareas existentes después de la operación con las tareas a través de "OpaqueRef" para saber cuál
             // es la que corresponde al inicio de la creación
             foreach (XenRef<Task> vdiAfter in vdisTaskAfter)
             {
@@ -313,7 +312,7 @@ namespace ExecXB
                 }
             }
 
-            // Mostramos el progreso hasta que se terminé de crear el disco
+            // Mostramos el progreso hasta que se termine de crear el disco
             while (!XECli.End && XECli.LastError == "")
             {
                 System.Threading.Thread.Sleep(1000);
@@ -324,8 +323,7 @@ namespace ExecXB
                         if (!XECli.End)
                         {
                             Task t = Task.get_record(session, Task.get_by_uuid(session, taskUuid));
-                            double valor = (t.progress) * 100;
-                            int porcentaje = (int)valor;
+                            int porcentaje = (int)(t.progress * 100);
                             logXB.BarraProgreso(porcentaje);
                         }
                     }
@@ -382,19 +380,19 @@ namespace ExecXB
             comandovm = comandovm.Replace("$Value2", uuid);
             XECli.Execute(comandovm, true);
 
-            bool varret = false;
+            bool cambiado = false;
 
-            XenRef<VM> vmRef2 = ExistVM(session, uuid);
-            if (vmRef2 != null)
+            XenRef<VM> vmRef = ExistVM(session, uuid);
+            if (vmRef != null)
             {
-                XenAPI.VM tmpVM2 = XenAPI.VM.get_record(session, vmRef2);
-                if (tmpVM2.name_label == name)
+                XenAPI.VM vm = XenAPI.VM.get_record(session, vmRef);
+                if (vm.name_label == name)
                 {
-                    varret = true;
+                    cambiado = true;
                 }
             }
 
-            return varret;
+            return cambiado;
         }
     }
 
@@ -483,9 +481,9 @@ namespace ExecXB
             vFrmRestore.AddLogText = logtext;
         }
 
-        public void BarraProgreso(int porcentage)
+        public void BarraProgreso(int porcentaje)
         {
-            vFrmRestore.BarraProgreso = porcentage;
+            vFrmRestore.BarraProgreso = porcentaje;
         }
     }
 
