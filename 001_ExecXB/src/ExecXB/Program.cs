@@ -137,14 +137,14 @@ namespace ExecXB
 
         public static void Execute(string aplicacion, string argumentos = "", bool espera = false)
         {
-            using (Process makecopia = new Process())
+            using (Process lanza = new Process())
             {
-                makecopia.EnableRaisingEvents = false;
-                makecopia.StartInfo.FileName = aplicacion;
-                makecopia.StartInfo.Arguments = argumentos;
-                makecopia.Start();
+                lanza.EnableRaisingEvents = false;
+                lanza.StartInfo.FileName = aplicacion;
+                lanza.StartInfo.Arguments = argumentos;
+                lanza.Start();
                 if (espera)
-                    makecopia.WaitForExit();
+                    lanza.WaitForExit();
             }
         }
 
@@ -156,7 +156,7 @@ namespace ExecXB
                 {
                     return;
                 }
-                DirectoryInfo di = Directory.CreateDirectory(directorio);
+                Directory.CreateDirectory(directorio);
             }
             catch (Exception)
             {
@@ -238,13 +238,13 @@ namespace ExecXB
             }
         }
 
-        public static string TamanoArchivoEn(string filename, string bKMGT)
+        public static string TamanoArchivoEn(string filename, string unidad)
         {
             ulong bytes = TamanoArchivo(filename);
             string[] Suffix = {"B", "KB", "MB", "GB", "TB"};
             int i;
             double dblBytes = bytes;
-            for (i = 0; i < Suffix.Length && bytes >= 1024 && Suffix[i] != bKMGT; i++, bytes /= 1024)
+            for (i = 0; i < Suffix.Length && bytes >= 1024 && Suffix[i] != unidad; i++, bytes /= 1024)
             {
                 dblBytes = bytes / 1024.0;
             }
