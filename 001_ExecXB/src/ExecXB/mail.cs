@@ -217,7 +217,6 @@ namespace ExecXB
 					body = body.Replace("%TITULO%", titulo);
 					body = body.Replace("%TAREA%", tarea);
 					body = body.Replace("%FECHA%", fecha);
-					body = body.Replace("%FECHA%", fecha);
 					body = body.Replace("%TEXTO%", texto);
 
 					return EnviarEmail(destinos, asuntoemail, body);
@@ -289,7 +288,7 @@ namespace ExecXB
 				string tempFile = AppDomain.CurrentDomain.BaseDirectory + "xbmail.tmp";
 				if (File.Exists(appMail))
 				{
-					bool borrar = DeleteFile(tempFile);
+					DeleteFile(tempFile);
 					try
 					{
 						StreamWriter texto = new StreamWriter(File.Open(tempFile, FileMode.Create), Encoding.Default);
@@ -301,7 +300,7 @@ namespace ExecXB
 						Program.Execute(appMail, "\"" + tempFile + "\"", true);
 						if (File.Exists(tempFile))
 						{
-							borrar = DeleteFile(tempFile);
+							DeleteFile(tempFile);
 							resultado = ex.ToString();
 						}
 						else
