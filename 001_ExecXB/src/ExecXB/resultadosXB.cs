@@ -10,7 +10,7 @@ namespace ExecXB
     // ademas de todo el paso de la tarea tambien se registra cada VM exportada.
     public class resultadosXB
     {
-        //vairables de clase
+        //variables de clase
         private string _resultadodat;
         private int _numeroejecucion;
         private int _tareaid;
@@ -48,7 +48,7 @@ namespace ExecXB
         // Destino actual
         public string Destino
         {
-            get { clsIniFile lini = new clsIniFile(); string lval = lini.ReadValue("Ejecucion" + this._numeroejecucion.ToString(), "Destino", this._resultadodat, ""); return lval; }
+            get { clsIniFile lini = new clsIniFile(); return lini.ReadValue("Ejecucion" + this._numeroejecucion.ToString(), "Destino", this._resultadodat, ""); }
             set { clsIniFile lini = new clsIniFile(); lini.WriteValue("Ejecucion" + this._numeroejecucion.ToString(), "Destino", value, this._resultadodat); }
 
         }
@@ -56,7 +56,7 @@ namespace ExecXB
         // destino del SR
         public string DestinoSR
         {
-            get { clsIniFile lini = new clsIniFile(); string lval = lini.ReadValue("Ejecucion" + this._numeroejecucion.ToString(), "DestinoSR", this._resultadodat, ""); return lval; }
+            get { clsIniFile lini = new clsIniFile(); return lini.ReadValue("Ejecucion" + this._numeroejecucion.ToString(), "DestinoSR", this._resultadodat, ""); }
             set { clsIniFile lini = new clsIniFile(); lini.WriteValue("Ejecucion" + this._numeroejecucion.ToString(), "DestinoSR", value, this._resultadodat); }
 
         }
@@ -64,7 +64,7 @@ namespace ExecXB
         // nombre del SR destino
         public string DestinoSRName
         {
-            get { clsIniFile lini = new clsIniFile(); string lval = lini.ReadValue("Ejecucion" + this._numeroejecucion.ToString(), "DestinoSRName", this._resultadodat, ""); return lval; }
+            get { clsIniFile lini = new clsIniFile(); return lini.ReadValue("Ejecucion" + this._numeroejecucion.ToString(), "DestinoSRName", this._resultadodat, ""); }
             set { clsIniFile lini = new clsIniFile(); lini.WriteValue("Ejecucion" + this._numeroejecucion.ToString(), "DestinoSRName", value, this._resultadodat); }
 
         }
@@ -81,7 +81,7 @@ namespace ExecXB
         // Resultado de la tarea
         public string TareaResultado
         {
-            get { clsIniFile lini = new clsIniFile(); string lval = lini.ReadValue("Ejecucion" + this._numeroejecucion.ToString(), "TareaResultado", this._resultadodat, "00"); return lval; }
+            get { clsIniFile lini = new clsIniFile(); return lini.ReadValue("Ejecucion" + this._numeroejecucion.ToString(), "TareaResultado", this._resultadodat, "00"); }
             set { clsIniFile lini = new clsIniFile(); lini.WriteValue("Ejecucion" + this._numeroejecucion.ToString(), "TareaResultado", value, this._resultadodat); }
 
         }
@@ -89,7 +89,7 @@ namespace ExecXB
         // Tiempo de la tarea
         public string TareaTiempo
         {
-            get { clsIniFile lini = new clsIniFile(); string lval = lini.ReadValue("Ejecucion" + this._numeroejecucion.ToString(), "TareaTiempo", this._resultadodat, "00:00:00"); return lval; }
+            get { clsIniFile lini = new clsIniFile(); return lini.ReadValue("Ejecucion" + this._numeroejecucion.ToString(), "TareaTiempo", this._resultadodat, "00:00:00"); }
             set { clsIniFile lini = new clsIniFile(); lini.WriteValue("Ejecucion" + this._numeroejecucion.ToString(), "TareaTiempo", value, this._resultadodat); }
 
         }
@@ -113,7 +113,7 @@ namespace ExecXB
         // Resultado de la XVA
         public string VMResultado
         {
-            get { clsIniFile lini = new clsIniFile(); string lval = lini.ReadValue("VM" + this._numerovmactual.ToString(), "VMResultado", this._resultadodat, "00"); return lval; }
+            get { clsIniFile lini = new clsIniFile(); return lini.ReadValue("VM" + this._numerovmactual.ToString(), "VMResultado", this._resultadodat, "00"); }
             set { clsIniFile lini = new clsIniFile(); lini.WriteValue("VM" + this._numerovmactual.ToString(), "VMResultado", value, this._resultadodat); }
 
         }
@@ -121,7 +121,7 @@ namespace ExecXB
         // Tiempo de la VM
         public string VMTiempo
         {
-            get { clsIniFile lini = new clsIniFile(); string lval = lini.ReadValue("VM" + this._numerovmactual.ToString(), "VMTiempo", this._resultadodat, "00:00:00"); return lval; }
+            get { clsIniFile lini = new clsIniFile(); return lini.ReadValue("VM" + this._numerovmactual.ToString(), "VMTiempo", this._resultadodat, "00:00:00"); }
             set { clsIniFile lini = new clsIniFile(); lini.WriteValue("VM" + this._numerovmactual.ToString(), "VMTiempo", value, this._resultadodat); }
 
         }

@@ -5,12 +5,12 @@ using System.Globalization;
 
 namespace ExecXB
 {
-    // Esta clase se encarga de crear un archivo que funge como bnitacora para lograr comunicar el programa que se ejecuta desde el agendador
+    // Esta clase se encarga de crear un archivo que funge como bitácora para lograr comunicar el programa que se ejecuta desde el agendador
     // con el programa que recibe el llamado de este.
     
     public class sincronizacionXB
     {
-        //vairables de clase
+        //variables de clase
         private string _archivosincronizacion;
         private int _tareaid;
         private int _totaldepasos;
@@ -56,7 +56,7 @@ namespace ExecXB
         // La fecha y hora de las sincronizaciones que se hacen CON EL SCRIPT QUE SE EJECUTA DESDE EL AGENDADOR
         public DateTime Fin
         {
-            get { CultureInfo invC = CultureInfo.InvariantCulture; clsIniFile lini = new clsIniFile(); string lstr = lini.ReadValue("Tarea" + this._tareaid.ToString(), "Fin", this._archivosincronizacion, ""); return lstr == "" ? DateTime.MinValue : DateTime.ParseExact(lstr, "dd/MM/yyyy HH:mm:ss", invC); }
+            get { clsIniFile lini = new clsIniFile(); string lstr = lini.ReadValue("Tarea" + this._tareaid.ToString(), "Fin", this._archivosincronizacion, ""); return lstr == "" ? DateTime.MinValue : DateTime.ParseExact(lstr, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture); }
             set { clsIniFile lini = new clsIniFile(); lini.WriteValue("Tarea" + this._tareaid.ToString(), "Fin", value.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture), this._archivosincronizacion); Sincroniza(); }
         }
 
@@ -128,7 +128,7 @@ namespace ExecXB
                 clsIniFile lini = new clsIniFile(); 
                 
                 lini.WriteValue("Tarea" + this._tareaid.ToString(), "PBActual", value.ToString(), this._archivosincronizacion);
-                lini.WriteValue("Tarea" + this._tareaid.ToString(), "PBTotal", (ltotalpercent).ToString(), this._archivosincronizacion);
+                lini.WriteValue("Tarea" + this._tareaid.ToString(), "PBTotal", ltotalpercent.ToString(), this._archivosincronizacion);
                 Sincroniza(); 
             }
         }
@@ -168,7 +168,7 @@ namespace ExecXB
         // La fecha y hora de las sincronizaciones que se hacen CON XenBack
         public DateTime Sincronizacion
         {
-            get { CultureInfo invC = CultureInfo.InvariantCulture; clsIniFile lini = new clsIniFile(); string lstr = lini.ReadValue("Tarea" + this._tareaid.ToString(), "Sincronizacion", this._archivosincronizacion, ""); return DateTime.ParseExact(lstr, "dd/MM/yyyy HH:mm:ss", invC); }
+            get { clsIniFile lini = new clsIniFile(); string lstr = lini.ReadValue("Tarea" + this._tareaid.ToString(), "Sincronizacion", this._archivosincronizacion, ""); return DateTime.ParseExact(lstr, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture); }
             set { clsIniFile lini = new clsIniFile(); lini.WriteValue("Tarea" + this._tareaid.ToString(), "Sincronizacion", value.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture), this._archivosincronizacion); }
         }
 
