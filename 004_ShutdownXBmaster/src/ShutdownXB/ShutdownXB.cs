@@ -186,7 +186,7 @@ namespace ShutdownXB
             int ip = BitConverter.ToInt32(adr.GetAddressBytes(), 0);
             byte[] macAddr = new byte[6];
             int macAddrLen = macAddr.Length;
-            int resultado = SendARP(ip, 0, macAddr, ref macAddrLen);
+            SendARP(ip, 0, macAddr, ref macAddrLen);
             return BitConverter.ToString(macAddr, 0, 6);
         }
         /// <summary>
@@ -249,7 +249,7 @@ namespace ShutdownXB
             return pingable;
         }
         /// <summary>
-        /// Función iphlpapi con la que ontenemos la MAC
+        /// Función iphlpapi con la que obtenemos la MAC
         /// </summary>
         /// <param name="DestIP"></param>
         /// <param name="SrcIP"></param>
@@ -265,56 +265,56 @@ namespace ShutdownXB
     public class ShutdownXB
     {
         /// <summary>
-        /// ShutdowXB
+        /// ShutdownXB
         /// Cada vez que finaliza Xen debe pasar por:
         /// INICIO
         ///    Comprobar el estado de las máquinas virtuales
         ///    Apagarlas
         ///    Apagar servidor Xen
-        ///    Enceder servidor Xen
+        ///    Encender servidor Xen
         ///    Arrancar las máquinas virtuales
         /// FINAL
-        /// El usuario debe tener privilegios de administración en el servidor Xen. Lo pasaos por la línea de comandos
+        /// El usuario debe tener privilegios de administración en el servidor Xen. Lo pasamos por la línea de comandos
         /// </summary>
         /// <param name="args"></param>
         public static void Main(string[] args)
         {
             DateTime tinicial = DateTime.Now;
-            String v1 = "";
+            String opcion = "";
 
             configuracionShutdownXB cShutdown = new configuracionShutdownXB();
 
             //Recibir los parámetros de la línea de comandos
             for (int i = 0; i < args.Length; i++)
             {
-                String v = args[i];
+                String arg = args[i];
                 try
                 {
-                    if (v.Equals("-s"))             //Servidor
+                    if (arg.Equals("-s"))           //Servidor
                     {
                         cShutdown.Server = args[++i];
                     }
-                    else if (v.Equals("-u"))        //Usuario
+                    else if (arg.Equals("-u"))      //Usuario
                     {
                         cShutdown.User = args[++i];
                     }
-                    else if (v.Equals("-pw"))       //Password
+                    else if (arg.Equals("-pw"))     //Password
                     {
                         cShutdown.Password = args[++i];
                     }
-                    else if (v.Equals("-t"))        //Tiempo o Hora
+                    else if (arg.Equals("-t"))      //Tiempo o Hora
                     {
                         int tiempo;
                         if (int.TryParse(args[++i], out tiempo))
                         {
-                            cShutdown.Minutes = int.Parse(args[i]);
+                            cShutdown.Minutes = tiempo;
                             if (cShutdown.Minutes < -2) cShutdown.Minutes = -2;
                         }
                         else cShutdown.Minutes = ConvHora(args[i]);
                     }
                     else
                     {
-                        v1 = v;
+                        opcion = arg;
                     }
                 }
                 catch
@@ -333,7 +333,7 @@ namespace ShutdownXB
             // Comprobar si se ha pasado la información del Xen
             if ((cShutdown.Server.Equals("") || cShutdown.User.Equals("")) || cShutdown.Password.Equals(""))
             {
-                if (v1.Equals("help"))
+                if (opcion.Equals("help"))
                 {
                     Help();
                     Environment.Exit(1);
@@ -404,8 +404,8 @@ namespace ShutdownXB
                     catch
                     {
                         // Si ha dado error probaremos por comandos
-                        VM vmt1 = XenAPI.VM.get_record(session, EstVM.get_vmref(i));
-                        ShutdownVM(vmt1.uuid, cShutdown, false);
+                        VM vmActual = XenAPI.VM.get_record(session, EstVM.get_vmref(i));
+                        ShutdownVM(vmActual.uuid, cShutdown, false);
                     }
                     VM vm = XenAPI.VM.get_record(session, EstVM.get_vmref(i));
                     if (vm.IsRunning())
@@ -419,8 +419,8 @@ namespace ShutdownXB
                         }
                         catch
                         {
-                            VM vmt1 = XenAPI.VM.get_record(session, EstVM.get_vmref(i));
-                            ShutdownVM(vmt1.uuid, cShutdown, true);
+                            VM vmActual = XenAPI.VM.get_record(session, EstVM.get_vmref(i));
+                            ShutdownVM(vmActual.uuid, cShutdown, true);
                         }
                     }
                     else
@@ -442,34 +442,34 @@ namespace ShutdownXB
             if (cShutdown.Minutes == -1)
             {
                 Log("Apagando servidor de Xen: $Value1".Replace("$Value1", cShutdown.Server));
-                String st1 = "host-disable host=$Value1";
-                st1 = st1.Replace("$Value1", EstVM.Hostuuid);
-                xecomm.Execute(st1, true);
-                st1 = "host-shutdown host=$Value1";
-                st1 = st1.Replace("$Value1", EstVM.Hostuuid);
-                xecomm.Execute(st1, true);
+                String command = "host-disable host=$Value1";
+                command = command.Replace("$Value1", EstVM.Hostuuid);
+                xecomm.Execute(command, true);
+                command = "host-shutdown host=$Value1";
+                command = command.Replace("$Value1", EstVM.Hostuuid);
+                xecomm.Execute(command, true);
             }
             else
             {
                 if (cShutdown.Minutes == 0)
                 {
                     Log("Reiniciando servidor de Xen: $Value1".Replace("$Value1", cShutdown.Server));
-                    String st1 = "host-disable host=$Value1";
-                    st1 = st1.Replace("$Value1", EstVM.Hostuuid);
-                    xecomm.Execute(st1, true);
-                    st1 = "host-reboot host=$Value1";
-                    st1 = st1.Replace("$Value1", EstVM.Hostuuid);
-                    xecomm.Execute(st1, true);
+                    String command = "host-disable host=$Value1";
+                    command = command.Replace("$Value1", EstVM.Hostuuid);
+                    xecomm.Execute(command, true);
+                    command = "host-reboot host=$Value1";
+                    command = command.Replace("$Value1", EstVM.Hostuuid);
+                    xecomm.Execute(command, true);
                 }
                 else
                 {
                     Log("Apagando servidor de Xen: $Value1".Replace("$Value1", cShutdown.Server));
-                    String st1 = "host-disable host=$Value1";
-                    st1 = st1.Replace("$Value1", EstVM.Hostuuid);
-                    xecomm.Execute(st1, true);
-                    st1 = "host-shutdown host=$Value1";
-                    st1 = st1.Replace("$Value1", EstVM.Hostuuid);
-                    xecomm.Execute(st1, true);
+                    String command = "host-disable host=$Value1";
+                    command = command.Replace("$Value1", EstVM.Hostuuid);
+                    xecomm.Execute(command, true);
+                    command = "host-shutdown host=$Value1";
+                    command = command.Replace("$Value1", EstVM.Hostuuid);
+                    xecomm.Execute(command, true);
                     //Necesitamos 2 bucles:
                     //Uno para esperar que el hosts se pare, 
                     //Otro para esperar el tiempo pasado por el usuario.
@@ -484,10 +484,10 @@ namespace ShutdownXB
                     {
                         for (int i = 0; i < minutosEspera; i++)
                         {
-                            long aux = minutosEspera - (long)i;
-                            String aux1 = "Faltan $Value1 minutos para encender el servidor.   ";
-                            if (aux == 1) aux1 = "Falta $Value1 minuto para encender el servidor.   ";
-                            Log(aux1.Replace("$Value1", Convert.ToString(aux)), false);
+                            long minutosRestantes = minutosEspera - i;
+                            String mensaje = "Faltan $Value1 minutos para encender el servidor.   ";
+                            if (minutosRestantes == 1) mensaje = "Falta $Value1 minuto para encender el servidor.   ";
+                            Log(mensaje.Replace("$Value1", Convert.ToString(minutosRestantes)), false);
                             Thread.Sleep(60000);
                         }
                     }
@@ -556,7 +556,7 @@ namespace ShutdownXB
             Console.WriteLine("Error: " + x);
         }
         /// <summary>
-        /// Muestra mínima de __ShutdownXB
+        /// Muestra mínima de uso de ShutdownXB
         /// </summary>
         private static void Usage()
         {
@@ -650,19 +650,19 @@ namespace ShutdownXB
             //Comprobar que contiene :
             if (entrada.Contains(":") == true)
             {
-                Int32 pje = entrada.IndexOf(":");
+                Int32 dosPuntos = entrada.IndexOf(":");
                 //Comprobar que tiene : en la posición 3 si hora < 9 o en la 4 si >=10
-                if (pje == 2 || pje == 3)
+                if (dosPuntos == 2 || dosPuntos == 3)
                 {
                     Int32 auxhora;
                     Int32 auxmin;
                     //Comprobar que es número
-                    if (Int32.TryParse(entrada.Substring(0, pje - 1), out auxhora) && Int32.TryParse(entrada.Substring(pje + 1), out auxmin))
+                    if (Int32.TryParse(entrada.Substring(0, dosPuntos - 1), out auxhora) && Int32.TryParse(entrada.Substring(dosPuntos + 1), out auxmin))
                     {
                         Int32 hora = 0;
                         Int32 min = 0;
-                        hora = Int32.Parse(entrada.Substring(0, pje));
-                        min = Int32.Parse(entrada.Substring(pje + 1));
+                        hora = Int32.Parse(entrada.Substring(0, dosPuntos));
+                        min = Int32.Parse(entrada.Substring(dosPuntos + 1));
                         DateTime dt = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, hora, min, 0);
                         if ((DateTime.Now - dt).TotalMinutes >= 0)
                         {
@@ -682,10 +682,10 @@ namespace ShutdownXB
         {
             XBCommandLib.XECom xecomm = new XBCommandLib.XECom();
             xecomm.Initialize(cfgShutdown.Server, cfgShutdown.User, cfgShutdown.Password);
-            String st1 = "vm-shutdown uuid=$Value1";
-            if (force == true) st1 = st1 + " --force";
-            st1 = st1.Replace("$Value1", vmuuid);
-            xecomm.Execute(st1, true);
+            String command = "vm-shutdown uuid=$Value1";
+            if (force == true) command = command + " --force";
+            command = command.Replace("$Value1", vmuuid);
+            xecomm.Execute(command, true);
         }
     }
     #endregion
