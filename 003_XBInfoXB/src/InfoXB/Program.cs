@@ -28,7 +28,7 @@ namespace InfoXB
             #endregion
             
             #region Parameters
-            string vmReport = args[0];
+            string reportType = args[0];
             string poolFile = args[1];
             string vmFile = args[2];
             #endregion
@@ -55,7 +55,7 @@ namespace InfoXB
             #endregion
 
             #region Check Xen Server SSL;TLS Connection
-            ServicePointManager.ServerCertificateValidationCallback = (send, certificate, chain, sslPolicyErrors) => { return sslPolicyErrors == SslPolicyErrors.None; };
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => { return sslPolicyErrors == SslPolicyErrors.None; };
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             #endregion
 
@@ -82,7 +82,7 @@ namespace InfoXB
             #region Process
             try
             {
-                if (vmReport == "ALL" || vmReport == "Pool")
+                if (reportType == "ALL" || reportType == "Pool")
                 {
                     #region Get Pool Information
                     //delete old file
@@ -98,7 +98,7 @@ namespace InfoXB
                     }
                     #endregion
                 }
-            if (vmReport == "ALL" || vmReport == "VM")
+                if (reportType == "ALL" || reportType == "VM")
                 {
                     #region Get VM Information
                     //delete old files
@@ -159,7 +159,7 @@ namespace InfoXB
             Host host = XenAPI.Host.get_record(session, hostRef);
 
             string version = "";
-            Boolean value = host.software_version.TryGetValue("product_version", out version);
+            host.software_version.TryGetValue("product_version", out version);
 
             sw.WriteLine("Name=\"{0}\"", host.hostname);
             sw.WriteLine("Namelabel=\"{0}\"", host.name_label);
